@@ -1,0 +1,191 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using QuadaRel.Correspondence.Services;
+
+namespace QuadaRel
+{
+    /// <summary>
+    /// Main window: the folders of the correspondence with their counts, and the letters of the
+    /// chosen folder narrowed by search text, priority and category.
+    /// </summary>
+    internal sealed class frm_main : Form
+    {
+        /// <summary>
+        /// Label shown in the folder list, the folder name GetLetters takes, and the key of
+        /// GetFolderCounts; همه and وارده are not counted there, so their key is null.
+        /// </summary>
+        private static readonly (string Label, string Folder, string CountKey)[] Folders =
+        {
+            ("همه", "همه", null),
+            ("پیش‌نویس‌ها", "پیش‌نویس", "پیش‌نویس‌ها"),
+            ("نامه‌های صادره", "صادره", "نامه‌های صادره"),
+            ("وارده", "وارده", null),
+            ("ارسالی", "ارسالی", "ارسالی"),
+            ("آرشیو شده", "آرشیو", "آرشیو شده"),
+            ("سطل زباله", "سطل زباله", "سطل زباله")
+        };
+
+        private readonly AuthService _auth;
+        private readonly DatabaseService _db;
+        private readonly CorrespondenceRepository _repo;
+
+        private readonly ListBox _lstFolders = new ListBox();
+        private readonly DataGridView _gridLetters = new DataGridView();
+        private readonly TextBox _txtSearch = new TextBox();
+        private readonly ComboBox _cmbPriority = new ComboBox();
+        private readonly ComboBox _cmbCategory = new ComboBox();
+        private readonly ToolStripStatusLabel _lblStatus = new ToolStripStatusLabel();
+
+        // Set while the folder list is rebuilt, so its selection events do not reload the letters
+        // a second time.
+        private bool _refreshingFolders;
+
+        public frm_main(AuthService auth, DatabaseService db)
+        {
+            _auth = auth;
+            _db = db;
+            _repo = db.Correspondence;
+
+            Text = "سامانه مکاتبات دفترخانه";
+            StartPosition = FormStartPosition.CenterScreen;
+            ClientSize = new Size(1180, 760);
+            RightToLeft = RightToLeft.Yes;
+            RightToLeftLayout = true;
+            BackColor = AppUiTheme.Surface;
+            Font = AppUiTheme.UiFont(9.5f);
+            AppBranding.ApplyFormIcon(this);
+
+            var tabs = new TabControl { Dock = DockStyle.Fill, RightToLeftLayout = true };
+            var tabLetters = new TabPage("مکاتبات") { BackColor = AppUiTheme.Surface };
+            tabLetters.Controls.Add(BuildLettersPage());
+            tabs.TabPages.Add(tabLetters);
+
+            var status = new StatusStrip { BackColor = AppUiTheme.StatusBarBg };
+            status.Items.Add(_lblStatus);
+
+            // Fill is added before the bottom strip so the status bar docks first.
+            Controls.Add(tabs);
+            Controls.Add(status);
+
+            RefreshFolders();
+            _lstFolders.SelectedIndex = 0;
+        }
+
+        private Control BuildLettersPage()
+        {
+            var split = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 1, Padding = new Padding(8) };
+            split.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 210f));
+            split.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
+
+            _lstFolders.Dock = DockStyle.Fill;
+            _lstFolders.Font = AppUiTheme.UiFont(10.5f);
+            _lstFolders.ItemHeight = 28;
+            _lstFolders.BorderStyle = BorderStyle.None;
+            _lstFolders.SelectedIndexChanged += (_, _) =>
+            {
+                if (!_refreshingFolders) LoadLetters();
+            };
+            split.Controls.Add(_lstFolders, 0, 0);
+
+            var right = new Panel { Dock = DockStyle.Fill };
+
+            var filters = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 40, FlowDirection = FlowDirection.RightToLeft, BackColor = AppUiTheme.Card, Padding = new Padding(4) };
+            _txtSearch.Width = 260;
+            _txtSearch.TextChanged += (_, _) => LoadLetters();
+            _cmbPriority.DropDownStyle = ComboBoxStyle.DropDownList;
+            _cmbPriority.Items.AddRange(new object[] { "همه", "عادی", "فوری", "آنی" });
+            _cmbPriority.SelectedIndex = 0;
+            _cmbPriority.SelectedIndexChanged += (_, _) => LoadLetters();
+            _cmbCategory.DropDownStyle = ComboBoxStyle.DropDownList;
+            _cmbCategory.Items.AddRange(new object[] { "همه", "اداری", "ثبتی", "قضایی", "مالیاتی", "شهرداری", "سایر" });
+            _cmbCategory.SelectedIndex = 0;
+            _cmbCategory.SelectedIndexChanged += (_, _) => LoadLetters();
+            filters.Controls.Add(new Label { Text = "جستجو:", AutoSize = true, Margin = new Padding(4, 8, 4, 0) });
+            filters.Controls.Add(_txtSearch);
+            filters.Controls.Add(new Label { Text = "اولویت:", AutoSize = true, Margin = new Padding(12, 8, 4, 0) });
+            filters.Controls.Add(_cmbPriority);
+            filters.Controls.Add(new Label { Text = "دسته‌بندی:", AutoSize = true, Margin = new Padding(12, 8, 4, 0) });
+            filters.Controls.Add(_cmbCategory);
+
+            StyleGrid(_gridLetters);
+            _gridLetters.Columns.Add("Number", "شماره");
+            _gridLetters.Columns.Add("Date", "تاریخ");
+            _gridLetters.Columns.Add("Folder", "پوشه");
+            _gridLetters.Columns.Add("Recipient", "گیرنده / فرستنده");
+            _gridLetters.Columns.Add("Subject", "موضوع");
+            _gridLetters.Columns.Add("Priority", "اولویت");
+            _gridLetters.Columns.Add("Status", "وضعیت");
+            _gridLetters.Columns["Subject"].FillWeight = 260;
+            _gridLetters.Columns["Recipient"].FillWeight = 160;
+
+            // Fill first, then the top filter bar, so the bar docks above the grid.
+            right.Controls.Add(_gridLetters);
+            right.Controls.Add(filters);
+            split.Controls.Add(right, 1, 0);
+            return split;
+        }
+
+        private static void StyleGrid(DataGridView grid)
+        {
+            grid.Dock = DockStyle.Fill;
+            grid.ReadOnly = true;
+            grid.AllowUserToAddRows = false;
+            grid.AllowUserToDeleteRows = false;
+            grid.AllowUserToResizeRows = false;
+            grid.RowHeadersVisible = false;
+            grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+            grid.MultiSelect = false;
+            grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            grid.BackgroundColor = Color.White;
+            grid.BorderStyle = BorderStyle.None;
+            grid.GridColor = AppUiTheme.BorderSubtle;
+            grid.EnableHeadersVisualStyles = false;
+            grid.ColumnHeadersDefaultCellStyle.BackColor = AppUiTheme.GridHeader;
+            grid.ColumnHeadersDefaultCellStyle.ForeColor = Color.White;
+            grid.ColumnHeadersDefaultCellStyle.Font = AppUiTheme.UiFontBold(9.5f);
+            grid.ColumnHeadersHeight = 34;
+            grid.DefaultCellStyle.ForeColor = AppUiTheme.TextPrimary;
+            grid.DefaultCellStyle.SelectionBackColor = Color.FromArgb(219, 234, 254);
+            grid.DefaultCellStyle.SelectionForeColor = AppUiTheme.TextPrimary;
+            grid.RowTemplate.Height = 30;
+        }
+
+        /// <summary>
+        /// Rebuilds the folder labels from GetFolderCounts and keeps the selected folder.
+        /// </summary>
+        private void RefreshFolders()
+        {
+            var counts = _repo.GetFolderCounts();
+            var selected = _lstFolders.SelectedIndex;
+            _refreshingFolders = true;
+            try
+            {
+                _lstFolders.Items.Clear();
+                foreach (var f in Folders)
+                {
+                    _lstFolders.Items.Add(f.CountKey == null ? f.Label : $"{f.Label} ({counts[f.CountKey]})");
+                }
+                _lstFolders.SelectedIndex = selected;
+            }
+            finally
+            {
+                _refreshingFolders = false;
+            }
+        }
+
+        private void LoadLetters()
+        {
+            var folder = _lstFolders.SelectedIndex < 0 ? "همه" : Folders[_lstFolders.SelectedIndex].Folder;
+            var letters = _repo.GetLetters(folder, _txtSearch.Text, _cmbPriority.SelectedItem?.ToString(), _cmbCategory.SelectedItem?.ToString());
+
+            _gridLetters.Rows.Clear();
+            foreach (var l in letters)
+            {
+                var row = _gridLetters.Rows.Add(l.LetterNumber, l.LetterDate, l.FolderType, l.RecipientOrg, l.Subject, l.Priority, l.Status);
+                _gridLetters.Rows[row].Tag = l.Id;
+            }
+            _lblStatus.Text = $"{letters.Count} نامه";
+        }
+    }
+}
