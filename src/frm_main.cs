@@ -1,13 +1,15 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using QuadaRel.Correspondence.Models;
 using QuadaRel.Correspondence.Services;
+using QuadaRel.Correspondence.UI;
 
 namespace QuadaRel
 {
     /// <summary>
-    /// Main window: the folders of the correspondence with their counts, and the letters of the
-    /// chosen folder narrowed by search text, priority and category.
+    /// Main window: the folders of the correspondence with their counts, the letters of the
+    /// chosen folder narrowed by search text, priority and category, and the actions on them.
     /// </summary>
     internal sealed class frm_main : Form
     {
@@ -29,6 +31,8 @@ namespace QuadaRel
         private readonly AuthService _auth;
         private readonly DatabaseService _db;
         private readonly CorrespondenceRepository _repo;
+        // One profile for the window's life, so the number series go on from letter to letter.
+        private readonly OfficeProfile _office = new OfficeProfile();
 
         private readonly ListBox _lstFolders = new ListBox();
         private readonly DataGridView _gridLetters = new DataGridView();
@@ -64,12 +68,31 @@ namespace QuadaRel
             var status = new StatusStrip { BackColor = AppUiTheme.StatusBarBg };
             status.Items.Add(_lblStatus);
 
-            // Fill is added before the bottom strip so the status bar docks first.
+            // Fill is added before the bars so the tool and status bars dock first.
             Controls.Add(tabs);
+            Controls.Add(BuildToolBar());
             Controls.Add(status);
 
             RefreshFolders();
             _lstFolders.SelectedIndex = 0;
+        }
+
+        private ToolStrip BuildToolBar()
+        {
+            var bar = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Padding = new Padding(6), BackColor = AppUiTheme.TabBar, Font = AppUiTheme.UiFont(9.5f) };
+            bar.Items.Add(new ToolStripButton("نامه صادره جدید", null, (_, _) => OpenEditor(null)) { Font = AppUiTheme.UiFontBold(9.5f) });
+            bar.Items.Add(new ToolStripButton("ثبت نامه وارده", null, (_, _) => OnNewIncoming()));
+            bar.Items.Add(new ToolStripButton("باز کردن نامه", null, (_, _) => OnOpenSelected()));
+            bar.Items.Add(new ToolStripSeparator());
+
+            var move = new ToolStripDropDownButton("انتقال به پوشه");
+            foreach (var folder in new[] { "صادره", "وارده", "پیش‌نویس", "ارسالی", "آرشیو", "سطل زباله" })
+            {
+                move.DropDownItems.Add(folder, null, (_, _) => OnMoveSelected(folder));
+            }
+            bar.Items.Add(move);
+            bar.Items.Add(new ToolStripButton("حذف دائمی", null, (_, _) => OnDeleteSelected()) { ForeColor = AppUiTheme.Danger });
+            return bar;
         }
 
         private Control BuildLettersPage()
@@ -118,6 +141,10 @@ namespace QuadaRel
             _gridLetters.Columns.Add("Status", "وضعیت");
             _gridLetters.Columns["Subject"].FillWeight = 260;
             _gridLetters.Columns["Recipient"].FillWeight = 160;
+            _gridLetters.CellDoubleClick += (_, e) =>
+            {
+                if (e.RowIndex >= 0) OnOpenSelected();
+            };
 
             // Fill first, then the top filter bar, so the bar docks above the grid.
             right.Controls.Add(_gridLetters);
@@ -186,6 +213,71 @@ namespace QuadaRel
                 _gridLetters.Rows[row].Tag = l.Id;
             }
             _lblStatus.Text = $"{letters.Count} نامه";
+        }
+
+        private void RefreshLetters()
+        {
+            RefreshFolders();
+            LoadLetters();
+        }
+
+        /// <summary>
+        /// The id of the letter selected in the grid, or null with a hint when none is.
+        /// </summary>
+        private long? SelectedLetterId()
+        {
+            if (_gridLetters.CurrentRow?.Tag is long id) return id;
+            MessageBox.Show("ابتدا یک نامه را از فهرست انتخاب کنید.", "توجه", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return null;
+        }
+
+        /// <summary>
+        /// With no letter the editor numbers and dates a new outgoing one itself. The list and
+        /// counts refresh only when the editor saved.
+        /// </summary>
+        private void OpenEditor(CorrespondenceLetter letter)
+        {
+            using (var editor = new LetterEditorForm(_repo, _office, letter))
+            {
+                if (editor.ShowDialog(this) == DialogResult.OK) RefreshLetters();
+            }
+        }
+
+        private void OnNewIncoming()
+        {
+            var number = AutoNumberingService.GenerateIncomingNumber(_office);
+            OpenEditor(new CorrespondenceLetter
+            {
+                FolderType = "وارده",
+                LetterNumber = number,
+                IncomingNumber = number,
+                LetterDate = AutoNumberingService.GetCurrentJalaliDate()
+            });
+        }
+
+        private void OnOpenSelected()
+        {
+            var id = SelectedLetterId();
+            if (id == null) return;
+            var letter = _repo.GetLetterById(id.Value);
+            if (letter != null) OpenEditor(letter);
+        }
+
+        private void OnMoveSelected(string folder)
+        {
+            var id = SelectedLetterId();
+            if (id == null) return;
+            _repo.MoveToFolder(id.Value, folder);
+            RefreshLetters();
+        }
+
+        private void OnDeleteSelected()
+        {
+            var id = SelectedLetterId();
+            if (id == null) return;
+            if (MessageBox.Show("این نامه برای همیشه حذف شود؟", "تایید حذف", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
+            _repo.DeletePermanently(id.Value);
+            RefreshLetters();
         }
     }
 }

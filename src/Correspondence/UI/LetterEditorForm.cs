@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -34,6 +35,9 @@ namespace QuadaRel.Correspondence.UI
         private ListBox _lstAttachments;
         private TextBox _txtInternalNotes;
         private Label _lblAutoSaveStatus;
+        // Full paths of the files added since the last save; StoreNewAttachments hands them to
+        // the repository once the letter has its id.
+        private readonly List<string> _newAttachmentPaths = new List<string>();
 
         private IContainer components;
 
@@ -272,7 +276,7 @@ namespace QuadaRel.Correspondence.UI
         private void SetupAutoSaveTimer()
         {
             // 60000 ms is one minute.
-            _autoSaveTimer = new Timer { Interval = 60000 };
+            _autoSaveTimer = new Timer(components) { Interval = 60000 };
             _autoSaveTimer.Tick += (s, e) =>
             {
                 SaveFieldsToLetter();
@@ -282,6 +286,7 @@ namespace QuadaRel.Correspondence.UI
                 if (!string.IsNullOrWhiteSpace(_letter.Subject))
                 {
                     _repo.SaveLetter(_letter);
+                    StoreNewAttachments();
                     _lblAutoSaveStatus.Text = $"ذخیره‌سازی خودکار انجام شد: {DateTime.Now:HH:mm:ss}";
                 }
             };
@@ -364,6 +369,7 @@ namespace QuadaRel.Correspondence.UI
             // The id returned by the repository is kept on the letter, so the caller reading
             // SavedLetter gets the stored id.
             _letter.Id = id;
+            StoreNewAttachments();
             MessageBox.Show("نامه با موفقیت ذخیره گردید.", "تایید", MessageBoxButtons.OK, MessageBoxIcon.Information);
             // Setting DialogResult to OK tells a ShowDialog caller that the letter was saved.
             // Closing any other way leaves it unset.
@@ -392,8 +398,12 @@ namespace QuadaRel.Correspondence.UI
             {
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    PdfExportEngine.ExportToImage(_letter, _office, dlg.FileName, "A5");
-                    MessageBox.Show("تصویر نامه با موفقیت صادر شد.", "تایید", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    // ExportToImage shows its own error and returns false, so success is reported
+                    // only on true.
+                    if (PdfExportEngine.ExportToImage(_letter, _office, dlg.FileName, "A5"))
+                    {
+                        MessageBox.Show("تصویر نامه با موفقیت صادر شد.", "تایید", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
                 }
             }
         }
@@ -410,9 +420,10 @@ namespace QuadaRel.Correspondence.UI
             string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
             foreach (string f in files)
             {
-                // Only the file name is listed, and the full path is not kept. Dropping the same
-                // file twice lists it twice and counts it twice.
+                // Only the file name is listed; the full path is kept until the letter is saved.
+                // Dropping the same file twice lists it twice and counts it twice.
                 _lstAttachments.Items.Add(Path.GetFileName(f));
+                _newAttachmentPaths.Add(f);
                 _letter.AttachmentCount++;
             }
         }
@@ -426,12 +437,33 @@ namespace QuadaRel.Correspondence.UI
                     foreach (string f in ofd.FileNames)
                     {
                         _lstAttachments.Items.Add(Path.GetFileName(f));
+                        _newAttachmentPaths.Add(f);
                         // AttachmentCount grows by one for each chosen file, matching the
                         // drag-and-drop path.
                         _letter.AttachmentCount++;
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Runs after SaveLetter has given the letter its id; each file is stored once, since the
+        /// list is emptied afterwards.
+        /// </summary>
+        private void StoreNewAttachments()
+        {
+            foreach (string path in _newAttachmentPaths)
+            {
+                _repo.AddAttachment(new LetterAttachment
+                {
+                    LetterId = _letter.Id,
+                    FileName = Path.GetFileName(path),
+                    FilePath = path,
+                    FileSize = new FileInfo(path).Length,
+                    FileType = Path.GetExtension(path)
+                });
+            }
+            _newAttachmentPaths.Clear();
         }
 
         protected override void Dispose(bool disposing)
