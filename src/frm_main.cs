@@ -92,6 +92,11 @@ namespace QuadaRel
             }
             bar.Items.Add(move);
             bar.Items.Add(new ToolStripButton("حذف دائمی", null, (_, _) => OnDeleteSelected()) { ForeColor = AppUiTheme.Danger });
+            bar.Items.Add(new ToolStripSeparator());
+            bar.Items.Add(new ToolStripButton("مدیریت الگوها", null, (_, _) =>
+            {
+                using (var manager = new TemplateManagerForm(_repo)) manager.ShowDialog(this);
+            }));
             return bar;
         }
 

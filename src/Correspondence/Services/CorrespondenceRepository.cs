@@ -804,6 +804,51 @@ WHERE id=@id;";
             return list;
         }
 
+        /// <summary>
+        /// An Id of 0 inserts and writes the new id back; any other Id updates that row's title,
+        /// category, subject pattern and body. Image, paper and flag columns keep their values.
+        /// </summary>
+        public long SaveTemplate(LetterTemplate template)
+        {
+            using var conn = Open();
+            using var cmd = conn.CreateCommand();
+            if (template.Id == 0)
+            {
+                cmd.CommandText = @"INSERT INTO core_lettertemplate (title, category, subject_pattern, body_template, created_at)
+VALUES (@t, @c, @s, @b, @created);
+SELECT last_insert_rowid();";
+                cmd.Parameters.AddWithValue("@created", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            }
+            else
+            {
+                cmd.CommandText = "UPDATE core_lettertemplate SET title = @t, category = @c, subject_pattern = @s, body_template = @b WHERE id = @id";
+                cmd.Parameters.AddWithValue("@id", template.Id);
+            }
+            cmd.Parameters.AddWithValue("@t", template.Title ?? "");
+            cmd.Parameters.AddWithValue("@c", template.Category ?? "اداری");
+            cmd.Parameters.AddWithValue("@s", template.SubjectPattern ?? "");
+            cmd.Parameters.AddWithValue("@b", template.BodyTemplate ?? "");
+
+            if (template.Id == 0)
+            {
+                template.Id = (long)(cmd.ExecuteScalar() ?? 0L);
+            }
+            else
+            {
+                cmd.ExecuteNonQuery();
+            }
+            return template.Id;
+        }
+
+        public void DeleteTemplate(long id)
+        {
+            using var conn = Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = "DELETE FROM core_lettertemplate WHERE id = @id";
+            cmd.Parameters.AddWithValue("@id", id);
+            cmd.ExecuteNonQuery();
+        }
+
         public List<OrganizationContact> GetOrganizations()
         {
             using var conn = Open();

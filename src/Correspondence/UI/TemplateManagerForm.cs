@@ -58,6 +58,7 @@ namespace QuadaRel.Correspondence.UI
             _btnNew = new Button { Text = "➕ الگوی جدید", AutoSize = true, Height = 32 };
             _btnNew.Click += (s, e) => ResetFormForNew();
             _btnDelete = new Button { Text = "❌ حذف الگو", AutoSize = true, Height = 32, ForeColor = Color.Red };
+            _btnDelete.Click += OnDeleteTemplate;
             
             pnlListBtns.Controls.Add(_btnNew);
             pnlListBtns.Controls.Add(_btnDelete);
@@ -123,6 +124,8 @@ namespace QuadaRel.Correspondence.UI
             var list = _repo.GetTemplates();
             _lstTemplates.DataSource = null;
             _lstTemplates.DataSource = list;
+            // Clearing DataSource also clears DisplayMember, so it is set again for the new list.
+            _lstTemplates.DisplayMember = "Title";
             // Selecting the first item raises OnTemplateSelected, which fills the editor; an empty
             // list leaves the editor as it was.
             if (list.Count > 0)
@@ -165,9 +168,27 @@ namespace QuadaRel.Correspondence.UI
                 return;
             }
 
+            // A null current template means the editor holds a new one, which SaveTemplate inserts.
+            var template = _currentTemplate ?? new LetterTemplate();
+            template.Title = _txtTitle.Text.Trim();
+            template.Category = _cmbCategory.SelectedItem?.ToString() ?? "اداری";
+            template.SubjectPattern = _txtSubjectPattern.Text;
+            template.BodyTemplate = _rtbBodyTemplate.Text;
+            _repo.SaveTemplate(template);
+
             MessageBox.Show("الگوی جدید با موفقیت ذخیره شد.", "تایید", MessageBoxButtons.OK, MessageBoxIcon.Information);
             // Reloading resets the selection to the first template, which overwrites the editor
             // fields.
+            LoadTemplateList();
+        }
+
+        private void OnDeleteTemplate(object sender, EventArgs e)
+        {
+            // Only a stored template that is selected in the list can be deleted.
+            if (!(_lstTemplates.SelectedItem is LetterTemplate tpl)) return;
+            if (MessageBox.Show("الگوی «" + tpl.Title + "» حذف شود؟", "تایید حذف", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
+            _repo.DeleteTemplate(tpl.Id);
+            _currentTemplate = null;
             LoadTemplateList();
         }
     }
