@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using QuadaRel.Correspondence.Models;
 using QuadaRel.Correspondence.Services;
@@ -9,7 +11,8 @@ namespace QuadaRel
 {
     /// <summary>
     /// Main window: the folders of the correspondence with their counts, the letters of the
-    /// chosen folder narrowed by search text, priority and category, and the actions on them.
+    /// chosen folder narrowed by search text, priority and category, and the actions on them; a
+    /// second tab lists the archived documents and opens their recordings.
     /// </summary>
     internal sealed class frm_main : Form
     {
@@ -36,6 +39,7 @@ namespace QuadaRel
 
         private readonly ListBox _lstFolders = new ListBox();
         private readonly DataGridView _gridLetters = new DataGridView();
+        private readonly DataGridView _gridDocuments = new DataGridView();
         private readonly TextBox _txtSearch = new TextBox();
         private readonly ComboBox _cmbPriority = new ComboBox();
         private readonly ComboBox _cmbCategory = new ComboBox();
@@ -64,6 +68,9 @@ namespace QuadaRel
             var tabLetters = new TabPage("مکاتبات") { BackColor = AppUiTheme.Surface };
             tabLetters.Controls.Add(BuildLettersPage());
             tabs.TabPages.Add(tabLetters);
+            var tabArchive = new TabPage("بایگانی اسناد") { BackColor = AppUiTheme.Surface };
+            tabArchive.Controls.Add(BuildArchivePage());
+            tabs.TabPages.Add(tabArchive);
 
             var status = new StatusStrip { BackColor = AppUiTheme.StatusBarBg };
             status.Items.Add(_lblStatus);
@@ -75,6 +82,7 @@ namespace QuadaRel
 
             RefreshFolders();
             _lstFolders.SelectedIndex = 0;
+            LoadDocuments();
         }
 
         private ToolStrip BuildToolBar()
@@ -156,6 +164,36 @@ namespace QuadaRel
             right.Controls.Add(filters);
             split.Controls.Add(right, 1, 0);
             return split;
+        }
+
+        private Control BuildArchivePage()
+        {
+            var page = new Panel { Dock = DockStyle.Fill, Padding = new Padding(8) };
+            var actions = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 46, FlowDirection = FlowDirection.RightToLeft, BackColor = AppUiTheme.Card, Padding = new Padding(4) };
+            var btnRecordings = new Button { Text = "ضبط‌های سند", Width = 150, Height = 34, FlatStyle = FlatStyle.Flat, BackColor = AppUiTheme.Primary, ForeColor = Color.White, Font = AppUiTheme.UiFontBold(9.5f) };
+            btnRecordings.FlatAppearance.BorderSize = 0;
+            btnRecordings.Click += (_, _) => OnPickRecording();
+            var btnRefresh = new Button { Text = "بازخوانی", Width = 110, Height = 34, FlatStyle = FlatStyle.Flat, BackColor = Color.White, ForeColor = AppUiTheme.TextPrimary };
+            btnRefresh.FlatAppearance.BorderColor = AppUiTheme.BorderSubtle;
+            btnRefresh.Click += (_, _) => LoadDocuments();
+            actions.Controls.Add(btnRecordings);
+            actions.Controls.Add(btnRefresh);
+
+            StyleGrid(_gridDocuments);
+            _gridDocuments.Columns.Add("Number", "شماره سند");
+            _gridDocuments.Columns.Add("Title", "عنوان");
+            _gridDocuments.Columns.Add("Parties", "طرفین");
+            _gridDocuments.Columns.Add("CreatedAt", "تاریخ");
+            _gridDocuments.Columns["Title"].FillWeight = 200;
+            _gridDocuments.Columns["Parties"].FillWeight = 200;
+            _gridDocuments.CellDoubleClick += (_, e) =>
+            {
+                if (e.RowIndex >= 0) OnPickRecording();
+            };
+
+            page.Controls.Add(_gridDocuments);
+            page.Controls.Add(actions);
+            return page;
         }
 
         private static void StyleGrid(DataGridView grid)
@@ -283,6 +321,53 @@ namespace QuadaRel
             if (MessageBox.Show("این نامه برای همیشه حذف شود؟", "تایید حذف", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
             _repo.DeletePermanently(id.Value);
             RefreshLetters();
+        }
+
+        private void LoadDocuments()
+        {
+            _gridDocuments.Rows.Clear();
+            foreach (var doc in _db.GetDocuments())
+            {
+                var row = _gridDocuments.Rows.Add(doc.Number, doc.Title, doc.Parties, doc.CreatedAt);
+                _gridDocuments.Rows[row].Tag = doc;
+            }
+        }
+
+        /// <summary>
+        /// The picker only reports the choice: deleting the file and its row, or playing the
+        /// video with the system's player, happens here.
+        /// </summary>
+        private void OnPickRecording()
+        {
+            if (!(_gridDocuments.CurrentRow?.Tag is DocumentRow doc))
+            {
+                MessageBox.Show("ابتدا یک سند را از فهرست انتخاب کنید.", "توجه", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+
+            using (var picker = new ArchiveRecordingPickerForm(doc.Number, _db.GetRecordings(doc.Id)))
+            {
+                if (picker.ShowDialog(this) != DialogResult.OK || picker.SelectedRecording == null) return;
+                var recording = picker.SelectedRecording;
+                try
+                {
+                    if (picker.DeleteRequested)
+                    {
+                        if (File.Exists(recording.VideoPath)) File.Delete(recording.VideoPath);
+                        _db.DeleteRecording(recording.Id);
+                        MessageBox.Show("ویدیو و رکورد آن حذف شد.", "حذف", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
+                    else
+                    {
+                        Process.Start(new ProcessStartInfo(recording.VideoPath) { UseShellExecute = true });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AppDiagnostics.LogError("Archive recording action failed: " + recording.VideoPath, ex);
+                    MessageBox.Show("انجام عملیات روی ویدیو ناموفق بود:" + Environment.NewLine + ex.Message, "خطا", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
         }
     }
 }
