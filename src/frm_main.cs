@@ -44,6 +44,7 @@ namespace QuadaRel
         private readonly ComboBox _cmbPriority = new ComboBox();
         private readonly ComboBox _cmbCategory = new ComboBox();
         private readonly ToolStripStatusLabel _lblStatus = new ToolStripStatusLabel();
+        private readonly ToolStripProgressBar _updateProgress = new ToolStripProgressBar { Visible = false, Width = 220 };
 
         // Set while the folder list is rebuilt, so its selection events do not reload the letters
         // a second time.
@@ -74,6 +75,7 @@ namespace QuadaRel
 
             var status = new StatusStrip { BackColor = AppUiTheme.StatusBarBg };
             status.Items.Add(_lblStatus);
+            status.Items.Add(_updateProgress);
 
             // Fill is added before the bars so the tool and status bars dock first.
             Controls.Add(tabs);
@@ -105,6 +107,7 @@ namespace QuadaRel
             {
                 using (var manager = new TemplateManagerForm(_repo)) manager.ShowDialog(this);
             }));
+            bar.Items.Add(new ToolStripButton("بررسی بروزرسانی", null, (_, _) => OnCheckUpdate()));
             return bar;
         }
 
@@ -368,6 +371,39 @@ namespace QuadaRel
                     MessageBox.Show("انجام عملیات روی ویدیو ناموفق بود:" + Environment.NewLine + ex.Message, "خطا", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
+        }
+
+        /// <summary>
+        /// A found update is offered with its notes; on Yes it downloads with its progress in the
+        /// status bar, and after a successful start of the installer the program closes so the
+        /// installer can replace its files.
+        /// </summary>
+        private async void OnCheckUpdate()
+        {
+            var updater = new UpdateService(_db);
+            var info = await updater.CheckAsync();
+            if (info == null)
+            {
+                MessageBox.Show("نسخه جدیدتری برای بروزرسانی در دسترس نیست.", "بروزرسانی", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+
+            var question = "نسخه " + info.Version + " در دسترس است." + Environment.NewLine + info.ReleaseNotes + Environment.NewLine + Environment.NewLine + "دانلود و نصب شود؟";
+            if (MessageBox.Show(question, "بروزرسانی", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+
+            _updateProgress.Visible = true;
+            // Progress is created on the UI thread, so its reports arrive there too.
+            var progress = new Progress<UpdateProgressInfo>(p =>
+            {
+                _updateProgress.Style = p.Indeterminate ? ProgressBarStyle.Marquee : ProgressBarStyle.Continuous;
+                if (!p.Indeterminate) _updateProgress.Value = p.Percent;
+                _lblStatus.Text = p.Status;
+            });
+            var result = await updater.DownloadAndInstallAsync(info, progress);
+            _updateProgress.Visible = false;
+
+            MessageBox.Show(result.Message, "بروزرسانی", MessageBoxButtons.OK, result.Success ? MessageBoxIcon.Information : MessageBoxIcon.Error);
+            if (result.Success) Close();
         }
     }
 }
