@@ -108,6 +108,7 @@ namespace QuadaRel
                 using (var manager = new TemplateManagerForm(_repo)) manager.ShowDialog(this);
             }));
             bar.Items.Add(new ToolStripButton("بررسی بروزرسانی", null, (_, _) => OnCheckUpdate()));
+            bar.Items.Add(new ToolStripButton("عیب‌یابی PDF", null, (_, _) => OnPdfDiagnostic()));
             return bar;
         }
 
@@ -404,6 +405,34 @@ namespace QuadaRel
 
             MessageBox.Show(result.Message, "بروزرسانی", MessageBoxButtons.OK, result.Success ? MessageBoxIcon.Information : MessageBoxIcon.Error);
             if (result.Success) Close();
+        }
+
+        /// <summary>
+        /// Shows DumpPdf's text for a chosen file; DumpPdf never throws, so a file that is not a
+        /// PDF shows its error text instead.
+        /// </summary>
+        private void OnPdfDiagnostic()
+        {
+            using (var ofd = new OpenFileDialog { Filter = "فایل PDF (*.pdf)|*.pdf" })
+            {
+                if (ofd.ShowDialog(this) != DialogResult.OK) return;
+                var dump = PdfDiagnosticTool.DumpPdf(ofd.FileName);
+                using (var dialog = new Form
+                {
+                    Text = "عیب‌یابی PDF - " + Path.GetFileName(ofd.FileName),
+                    ClientSize = new Size(760, 520),
+                    StartPosition = FormStartPosition.CenterParent,
+                    MinimizeBox = false,
+                    RightToLeft = RightToLeft.Yes,
+                    RightToLeftLayout = true,
+                    Font = AppUiTheme.UiFont(9.5f)
+                })
+                {
+                    // The dump is English diagnostic text, so it reads left to right.
+                    dialog.Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, RightToLeft = RightToLeft.No, BackColor = Color.White, Text = dump });
+                    dialog.ShowDialog(this);
+                }
+            }
         }
     }
 }
