@@ -177,11 +177,7 @@ namespace QuadaRel
             var btnRecordings = new Button { Text = "ضبط‌های سند", Width = 150, Height = 34, FlatStyle = FlatStyle.Flat, BackColor = AppUiTheme.Primary, ForeColor = Color.White, Font = AppUiTheme.UiFontBold(9.5f) };
             btnRecordings.FlatAppearance.BorderSize = 0;
             btnRecordings.Click += (_, _) => OnPickRecording();
-            var btnRefresh = new Button { Text = "بازخوانی", Width = 110, Height = 34, FlatStyle = FlatStyle.Flat, BackColor = Color.White, ForeColor = AppUiTheme.TextPrimary };
-            btnRefresh.FlatAppearance.BorderColor = AppUiTheme.BorderSubtle;
-            btnRefresh.Click += (_, _) => LoadDocuments();
             actions.Controls.Add(btnRecordings);
-            actions.Controls.Add(btnRefresh);
 
             StyleGrid(_gridDocuments);
             _gridDocuments.Columns.Add("Number", "شماره سند");
