@@ -127,6 +127,7 @@ namespace QuadaRel.Correspondence.UI
             var engine = new LetterPrintEngine(_letter, _office, _paperSize);
             var document = engine.CreatePrintDocument();
             _previewControl.Document = document;
+            _previewControl.InvalidatePreview();
             ApplyZoom();
         }
 
