@@ -458,8 +458,8 @@ try {{
     Invoke-RoboRetry $stageDir $appDir ""/E /R:1 /W:1 /NFL /NDL /NJH /NJS /NP $excludeOpts""
 
     Set-ProgressUI 90 'در حال بازگردانی و چک نهایی دیتابیس و تنظیمات...'
-    # بازگردانی سریع تمامی فایل‌های sqlite و json دیتابیس و تنظیمات در صورت نیاز
-    Get-ChildItem -Path $backupDir -File | Where-Object {{ $_.Extension -in @('.sqlite3','.sqlite','.db','.json','.txt','.flag') }} | ForEach-Object {{
+    # بازگردانی سریع فایل‌های sqlite دیتابیس و فایل‌های تنظیمات محافظت‌شده در صورت نیاز
+    Get-ChildItem -Path $backupDir -File | Where-Object {{ $_.Extension -in @('.sqlite3','.sqlite','.db','.flag') -or $protected -contains $_.Name }} | ForEach-Object {{
         $dst = Join-Path $appDir $_.Name
         try {{ Copy-Item -LiteralPath $_.FullName -Destination $dst -Force; Log ('Restored file ' + $_.Name) }} catch {{ Log ('Restore failed for ' + $_.Name + ': ' + $_.Exception.Message) }}
     }}
