@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using QuadaRel.Correspondence.Models;
 using QuadaRel.Correspondence.Services;
+using QuadaRel.Correspondence.UI;
 using Xunit;
 
 namespace QuadaRel.Tests
@@ -19,9 +21,9 @@ namespace QuadaRel.Tests
         {
             var office = new OfficeProfile();
             var year = new PersianCalendar().GetYear(System.DateTime.Now);
-            Assert.Equal($"1404/{year}/102", AutoNumberingService.GenerateOutgoingNumber(office));
-            Assert.Equal($"W-1404/{year}/202", AutoNumberingService.GenerateIncomingNumber(office));
-            Assert.Equal($"1404/{year}/103", AutoNumberingService.GenerateOutgoingNumber(office));
+            Assert.Equal($"{year}/102", AutoNumberingService.GenerateOutgoingNumber(office));
+            Assert.Equal($"W-{year}/202", AutoNumberingService.GenerateIncomingNumber(office));
+            Assert.Equal($"{year}/103", AutoNumberingService.GenerateOutgoingNumber(office));
             Assert.Matches(@"^\d{4}/\d{2}/\d{2}$", AutoNumberingService.GetCurrentJalaliDate());
 
             var number = AutoNumberingService.GenerateIncomingNumber(office);
@@ -102,6 +104,38 @@ namespace QuadaRel.Tests
             Assert.Contains("سراوان", body);
             Assert.EndsWith(letter.LetterDate + " " + letter.LetterNumber, body);
             Assert.DoesNotContain("{شهر}", body);
+        }
+
+        [Fact]
+        public void Editor_ShowsAndKeepsTheConfidentiality()
+        {
+            var letter = NewLetter("صادره", "محرمانگی");
+            letter.Confidentiality = "سری";
+            using (var editor = new LetterEditorForm(_repo, new OfficeProfile(), letter))
+            {
+                var combo = Descendants(editor).OfType<System.Windows.Forms.ComboBox>().Single(c => c.Items.Contains("سری"));
+                Assert.Equal("سری", combo.SelectedItem);
+            }
+        }
+
+        private static IEnumerable<System.Windows.Forms.Control> Descendants(System.Windows.Forms.Control parent) =>
+            parent.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        [Fact]
+        public void LongA4Body_StopsAboveTheSignature()
+        {
+            // The body is the only difference, so everything from the signature line down must
+            // match. RenderToBitmap insets the page by 20 and A4 pads it by 40.
+            var shortLetter = NewLetter("صادره", "کوتاه");
+            var longLetter = NewLetter("صادره", "بلند");
+            longLetter.Body = string.Join("\n", Enumerable.Repeat("Body line of a long letter", 120));
+            using (var shortPage = new LetterPrintEngine(shortLetter, null, "A4").RenderToBitmap(827, 1169))
+            using (var longPage = new LetterPrintEngine(longLetter, null, "A4").RenderToBitmap(827, 1169))
+            {
+                for (int y = 1169 - 20 - 40 - 110; y < 1169; y++)
+                    for (int x = 0; x < 827; x++)
+                        Assert.Equal(shortPage.GetPixel(x, y), longPage.GetPixel(x, y));
+            }
         }
 
         [Fact]

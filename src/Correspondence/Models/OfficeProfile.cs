@@ -22,11 +22,11 @@ namespace QuadaRel.Correspondence.Models
         public string Website { get; set; } = "www.office.example";
 
         // ترتیب شماره‌گذاری سال جاری
-        public string OutgoingPrefix { get; set; } = "1404/";
+        public string OutgoingPrefix { get; set; } = "";
         public string OutgoingFormat { get; set; } = "{YEAR}-{COUNTER}";
         public int OutgoingCounter { get; set; } = 101;
 
-        public string IncomingPrefix { get; set; } = "W-1404/";
+        public string IncomingPrefix { get; set; } = "W-";
         public int IncomingCounter { get; set; } = 201;
 
         /// <summary>

@@ -21,9 +21,9 @@ namespace QuadaRel.Correspondence.Services
             // A null office falls back to the sample defaults in OfficeProfile, so a letter still
             // prints with placeholder office details.
             _office = office ?? new OfficeProfile();
-            // Only "A5" (any case here) selects A5 paper, and any other value gives A4. RenderPage
-            // picks its smaller A5 fonts and padding only for the exact string "A5".
-            _paperSize = paperSize ?? "A5";
+            // Only "A5" (any case) selects A5 paper, and any other value gives A4. The name is kept
+            // upper-case, since RenderPage picks its smaller A5 fonts and padding only for "A5".
+            _paperSize = (paperSize ?? "A5").ToUpperInvariant();
         }
 
         /// <summary>
@@ -198,10 +198,9 @@ namespace QuadaRel.Correspondence.Services
                     }
 
                     // رزرو فضای پایان نامه برای امضا و کلیشه
-                    int signatureBlockH = 140;
-                    // The 140 units reserved here keep the body above the signature. On A5 the
-                    // signature starts at Bottom - 25 - 110 = Bottom - 135, which is 5 below the
-                    // body's end.
+                    int signatureBlockH = padding + 115;
+                    // The units reserved here keep the body above the signature, which starts at
+                    // Bottom - padding - 110, 5 below the body's end on either paper size.
                     int availH = bounds.Bottom - yPos - signatureBlockH;
                     // The body is never shorter than 100 units. When the header leaves less room,
                     // the rectangle extends past the reserved signature space.

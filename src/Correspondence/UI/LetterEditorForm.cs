@@ -136,7 +136,7 @@ namespace QuadaRel.Correspondence.UI
             _ribbonBar.Items.Add(_btnAlignLeft);
 
             Panel headerPanel = new Panel { Dock = DockStyle.Fill, BackColor = Color.FromArgb(248, 250, 252), Padding = new Padding(8) };
-            TableLayoutPanel fieldsGrid = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 6, RowCount = 4 };
+            TableLayoutPanel fieldsGrid = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 6, RowCount = 5 };
             fieldsGrid.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 100f));
             fieldsGrid.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25f));
             fieldsGrid.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 100f));
@@ -176,9 +176,11 @@ namespace QuadaRel.Correspondence.UI
             fieldsGrid.Controls.Add(new Label { Text = "اولویت:", Anchor = AnchorStyles.Left }, 4, 3);
             _cmbPriority = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList };
             _cmbPriority.Items.AddRange(new object[] { "عادی", "فوری", "آنی" }); _cmbPriority.SelectedIndex = 0;
-            _cmbConfidentiality = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+            _cmbConfidentiality = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList };
             _cmbConfidentiality.Items.AddRange(new object[] { "عادی", "محرمانه", "سری" }); _cmbConfidentiality.SelectedIndex = 0;
             fieldsGrid.Controls.Add(_cmbPriority, 5, 3);
+            fieldsGrid.Controls.Add(new Label { Text = "محرمانگی:", Anchor = AnchorStyles.Left }, 0, 4);
+            fieldsGrid.Controls.Add(_cmbConfidentiality, 1, 4);
 
             headerPanel.Controls.Add(fieldsGrid);
 
