@@ -22,8 +22,8 @@ namespace QuadaRel.Correspondence.Services
                 LetterPrintEngine engine = new LetterPrintEngine(letter, office, paperSize);
                 // Fonts are in points and the bitmap keeps its default resolution. A larger canvas
                 // therefore adds space around text rather than enlarging it.
-                int width = paperSize == "A5" ? 1200 : 1600;
-                int height = paperSize == "A5" ? 1700 : 2260;
+                int width = string.Equals(paperSize, "A5", StringComparison.OrdinalIgnoreCase) ? 1200 : 1600;
+                int height = string.Equals(paperSize, "A5", StringComparison.OrdinalIgnoreCase) ? 1700 : 2260;
 
                 using (Bitmap bmp = engine.RenderToBitmap(width, height))
                 {
