@@ -91,7 +91,7 @@ namespace QuadaRel.Correspondence.Services
 
                 // All sizes switch on paperSize being exactly "A5". Any other value, including
                 // "a5", gets the A4 sizes.
-                using (Font fontBsmallah = new Font("Tahoma", paperSize == "A5" ? 11f : 13f, FontStyle.Bold))
+                using (Font fontTitle = new Font("Tahoma", paperSize == "A5" ? 11f : 13f, FontStyle.Bold))
                 using (Font fontOffice = new Font("Tahoma", paperSize == "A5" ? 9f : 10f, FontStyle.Bold))
                 using (Font fontSmall = new Font("Tahoma", paperSize == "A5" ? 8.5f : 9.5f, FontStyle.Regular))
                 using (Font fontBody = new Font("Tahoma", paperSize == "A5" ? 10f : 11f, FontStyle.Regular))
@@ -100,7 +100,6 @@ namespace QuadaRel.Correspondence.Services
                 using (SolidBrush darkBrush = new SolidBrush(Color.FromArgb(30, 41, 59)))
                 using (Pen linePen = new Pen(Color.FromArgb(148, 163, 184), 1.2f))
                 using (StringFormat strCenter = new StringFormat { FormatFlags = StringFormatFlags.DirectionRightToLeft, Alignment = StringAlignment.Center })
-                using (StringFormat strRight = new StringFormat { FormatFlags = StringFormatFlags.DirectionRightToLeft, Alignment = StringAlignment.Far })
                 using (StringFormat strLeftFlow = new StringFormat { FormatFlags = StringFormatFlags.DirectionRightToLeft, Alignment = StringAlignment.Near })
                 {
                     // Padding is applied inside bounds on every side. Example: A5 print bounds are
@@ -128,7 +127,7 @@ namespace QuadaRel.Correspondence.Services
                     yPos += 22;
                     g.DrawString(title2, fontSmall, darkBrush, new RectangleF(pageLeft, yPos, blockWidth, 18), strCenter);
                     yPos += 18;
-                    g.DrawString(title3, fontBsmallah, darkBrush, new RectangleF(pageLeft, yPos, blockWidth, 24), strCenter);
+                    g.DrawString(title3, fontTitle, darkBrush, new RectangleF(pageLeft, yPos, blockWidth, 24), strCenter);
 
                     // ۲. جعبه اطلاعات شماره و تاریخ در گوشه
                     int infoBoxW = paperSize == "A5" ? 140 : 180;
@@ -218,7 +217,7 @@ namespace QuadaRel.Correspondence.Services
                     RectangleF sigRect = new RectangleF(pageLeft + 20, sigY, sigBlockW, 70);
                     g.DrawString("با احترام", fontOffice, darkBrush, new RectangleF(sigRect.X, sigRect.Y, sigBlockW, 20), strCenter);
                     g.DrawString($"سردفتر اسناد رسمی شماره {_office.OfficeNumber}", fontOffice, darkBrush, new RectangleF(sigRect.X, sigRect.Y + 22, sigBlockW, 20), strCenter);
-                    g.DrawString(_office.NotaryName, fontBsmallah, darkBrush, new RectangleF(sigRect.X, sigRect.Y + 44, sigBlockW, 24), strCenter);
+                    g.DrawString(_office.NotaryName, fontTitle, darkBrush, new RectangleF(sigRect.X, sigRect.Y + 44, sigBlockW, 24), strCenter);
 
                     // کادر کد اصالت
                     int captBoxSize = 65;
