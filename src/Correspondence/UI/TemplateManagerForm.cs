@@ -36,18 +36,18 @@ namespace QuadaRel.Correspondence.UI
             RightToLeftLayout = true;
             Font = new Font("Tahoma", 9.5F);
 
-            var splitContainer = new TableLayoutPanel
+            var mainLayout = new TableLayoutPanel
             {
                 Dock = DockStyle.Fill,
                 ColumnCount = 2,
                 RowCount = 1,
                 Padding = new Padding(12)
             };
-            splitContainer.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 260F));
-            splitContainer.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
+            mainLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 260F));
+            mainLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
 
             // پنل راست (فهرست الگوهای موجود)
-            var pnlLeft = new Panel { Dock = DockStyle.Fill };
+            var pnlList = new Panel { Dock = DockStyle.Fill };
             var lblList = new Label { Text = "فهرست الگوهای ثبت‌شده:", Dock = DockStyle.Top, Height = 25, Font = new Font("Tahoma", 9.5F, FontStyle.Bold) };
             // DisplayMember "Title" makes the list show each template's Title property instead of
             // its type name.
@@ -63,14 +63,14 @@ namespace QuadaRel.Correspondence.UI
             pnlListBtns.Controls.Add(_btnNew);
             pnlListBtns.Controls.Add(_btnDelete);
 
-            pnlLeft.Controls.Add(_lstTemplates);
-            pnlLeft.Controls.Add(lblList);
+            pnlList.Controls.Add(_lstTemplates);
+            pnlList.Controls.Add(lblList);
             // Added last so the bottom buttons dock first; the Fill list then takes the space
             // between label and buttons.
-            pnlLeft.Controls.Add(pnlListBtns);
+            pnlList.Controls.Add(pnlListBtns);
 
             // پنل چپ (فرم ویرایش الگو)
-            var pnlRight = new Panel { Dock = DockStyle.Fill, Padding = new Padding(10) };
+            var pnlEditor = new Panel { Dock = DockStyle.Fill, Padding = new Padding(10) };
             
             var tlp = new TableLayoutPanel
             {
@@ -104,15 +104,15 @@ namespace QuadaRel.Correspondence.UI
             _btnSave = new Button { Text = "💾 ذخیره الگو", Height = 38, Dock = DockStyle.Bottom, BackColor = Color.FromArgb(37, 99, 235), ForeColor = Color.White, FlatStyle = FlatStyle.Flat };
             _btnSave.Click += OnSaveTemplate;
 
-            pnlRight.Controls.Add(tlp);
+            pnlEditor.Controls.Add(tlp);
             // The save button is added after the table, so it docks to the bottom and the Fill
             // table takes the rest.
-            pnlRight.Controls.Add(_btnSave);
+            pnlEditor.Controls.Add(_btnSave);
 
-            splitContainer.Controls.Add(pnlLeft, 0, 0);
-            splitContainer.Controls.Add(pnlRight, 1, 0);
+            mainLayout.Controls.Add(pnlList, 0, 0);
+            mainLayout.Controls.Add(pnlEditor, 1, 0);
 
-            Controls.Add(splitContainer);
+            Controls.Add(mainLayout);
         }
 
         /// <summary>
