@@ -68,8 +68,7 @@ namespace QuadaRel
                         return null;
                     }
 
-                    Version remote;
-                    if (!Version.TryParse(NormalizeVersion(info.Version), out remote))
+                    if (!Version.TryParse(NormalizeVersion(info.Version), out Version remote))
                     {
                         return null;
                     }
@@ -168,9 +167,7 @@ namespace QuadaRel
 
                 // The hash is computed after the FileStream is disposed, so every written byte is
                 // flushed to disk first.
-                string actual;
-                string expected;
-                if (!VerifyHash(zipPath, info.Sha256, out actual, out expected))
+                if (!VerifyHash(zipPath, info.Sha256, out string actual, out string expected))
                 {
                     AppDiagnostics.LogError("Update SHA-256 mismatch.", new Exception("expected=" + expected + ", actual=" + actual + ", url=" + info.DownloadUrl));
                     try { File.Delete(zipPath); } catch { }
@@ -241,8 +238,7 @@ namespace QuadaRel
                 using (var fs = File.OpenRead(filePath))
                 {
                     byte[] hash = sha.ComputeHash(fs);
-                    string current = BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
-                    actualHashHex = current;
+                    actualHashHex = BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
 
                     // An empty or malformed expected hash fails verification. A feed that omits
                     // sha256 therefore can never install.
@@ -251,7 +247,7 @@ namespace QuadaRel
                         return false;
                     }
 
-                    return current.Equals(normalizedExpectedHashHex, StringComparison.Ordinal);
+                    return actualHashHex.Equals(normalizedExpectedHashHex, StringComparison.Ordinal);
                 }
             }
             catch
@@ -281,8 +277,7 @@ namespace QuadaRel
                 return string.Empty;
             }
 
-            var sb = new string(hexOnly);
-            return sb.ToLowerInvariant();
+            return new string(hexOnly).ToLowerInvariant();
         }
 
         private static string NormalizeVersion(string raw)

@@ -668,8 +668,7 @@ WHERE id=@id;";
 
             if (letter.Id == 0)
             {
-                var lastId = (long)(cmd.ExecuteScalar() ?? 0L);
-                letter.Id = lastId;
+                letter.Id = (long)(cmd.ExecuteScalar() ?? 0L);
             }
             else
             {

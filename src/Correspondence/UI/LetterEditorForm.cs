@@ -321,9 +321,8 @@ namespace QuadaRel.Correspondence.UI
                 // The current field values are copied into _letter first, so the template renders
                 // with what the user has typed, not what was last saved.
                 SaveFieldsToLetter();
-                string rendered = TemplateEngine.Render(tpl.BodyTemplate, _letter, _office);
                 // The rendered text replaces the whole body, not just the selection.
-                _rtbBody.Text = rendered;
+                _rtbBody.Text = TemplateEngine.Render(tpl.BodyTemplate, _letter, _office);
                 // The subject is overwritten only when the template defines a subject pattern.
                 if (!string.IsNullOrWhiteSpace(tpl.SubjectPattern))
                 {
@@ -367,10 +366,9 @@ namespace QuadaRel.Correspondence.UI
                 return;
             }
             SaveFieldsToLetter();
-            long id = _repo.SaveLetter(_letter);
             // The id returned by the repository is kept on the letter, so the caller reading
             // SavedLetter gets the stored id.
-            _letter.Id = id;
+            _letter.Id = _repo.SaveLetter(_letter);
             StoreNewAttachments();
             MessageBox.Show("نامه با موفقیت ذخیره گردید.", "تایید", MessageBoxButtons.OK, MessageBoxIcon.Information);
             // Setting DialogResult to OK tells a ShowDialog caller that the letter was saved.
