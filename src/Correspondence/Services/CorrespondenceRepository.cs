@@ -183,10 +183,10 @@ CREATE VIRTUAL TABLE IF NOT EXISTS core_correspondence_fts USING fts5(
                 // Column names are matched case-insensitively, as SQLite itself treats
                 // identifiers.
                 var existingColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                using (var testCmd = conn.CreateCommand())
+                using (var pragmaCmd = conn.CreateCommand())
                 {
-                    testCmd.CommandText = "PRAGMA table_info(core_correspondence);";
-                    using (var reader = testCmd.ExecuteReader())
+                    pragmaCmd.CommandText = "PRAGMA table_info(core_correspondence);";
+                    using (var reader = pragmaCmd.ExecuteReader())
                     {
                         while (reader.Read())
                         {
@@ -506,7 +506,7 @@ VALUES (@n, @d, @c, @p, @a)";
             using var cmd = conn.CreateCommand();
             
             // The column order must match the ordinals read in MapReaderToLetter.
-            string filter = @"SELECT id, letter_number, incoming_number, outgoing_number, letter_date, folder_type, recipient_org, 
+            string sql = @"SELECT id, letter_number, incoming_number, outgoing_number, letter_date, folder_type, recipient_org, 
                                recipient_dept, recipient_person, subject, reference_number, reference_date, priority, 
                                confidentiality, category, body, internal_notes, attachment_path, attachment_count, status, 
                                is_archived, is_deleted, is_favorite, created_by, created_at, updated_at 
@@ -516,48 +516,48 @@ VALUES (@n, @d, @c, @p, @a)";
             {
                 if (folderType == "آرشیو")
                 {
-                    filter += " AND is_archived = 1 AND is_deleted = 0";
+                    sql += " AND is_archived = 1 AND is_deleted = 0";
                 }
                 else if (folderType == "سطل زباله")
                 {
                     // The trash view ignores is_archived, so a letter that was archived and then
                     // trashed appears here, not under the archive.
-                    filter += " AND is_deleted = 1";
+                    sql += " AND is_deleted = 1";
                 }
                 else
                 {
-                    filter += " AND folder_type = @folderType AND is_archived = 0 AND is_deleted = 0";
+                    sql += " AND folder_type = @folderType AND is_archived = 0 AND is_deleted = 0";
                     cmd.Parameters.AddWithValue("@folderType", folderType);
                 }
             }
             else
             {
-                filter += " AND is_deleted = 0";
+                sql += " AND is_deleted = 0";
             }
 
             if (!string.IsNullOrWhiteSpace(priorityFilter) && priorityFilter != "همه")
             {
-                filter += " AND priority = @priority";
+                sql += " AND priority = @priority";
                 cmd.Parameters.AddWithValue("@priority", priorityFilter);
             }
 
             if (!string.IsNullOrWhiteSpace(categoryFilter) && categoryFilter != "همه")
             {
-                filter += " AND category = @category";
+                sql += " AND category = @category";
                 cmd.Parameters.AddWithValue("@category", categoryFilter);
             }
 
             if (!string.IsNullOrWhiteSpace(search))
             {
-                filter += " AND (letter_number LIKE @search OR subject LIKE @search OR recipient_org LIKE @search OR body LIKE @search OR reference_number LIKE @search)";
+                sql += " AND (letter_number LIKE @search OR subject LIKE @search OR recipient_org LIKE @search OR body LIKE @search OR reference_number LIKE @search)";
                 // The search text is trimmed and wrapped in %, so it matches anywhere in the
                 // field. For example, "101" matches "1404/101". Any % or _ the user types still
                 // acts as a LIKE wildcard.
                 cmd.Parameters.AddWithValue("@search", $"%{search.Trim()}%");
             }
 
-            filter += " ORDER BY id DESC";
-            cmd.CommandText = filter;
+            sql += " ORDER BY id DESC";
+            cmd.CommandText = sql;
 
             var list = new List<CorrespondenceLetter>();
             using var reader = cmd.ExecuteReader();
