@@ -1,7 +1,3 @@
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Windows.Forms;
-
 namespace QuadaRel
 {
     /// <summary>
